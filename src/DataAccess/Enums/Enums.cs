@@ -1,0 +1,10 @@
+namespace EM.DataAccess.Enums
+{
+    public enum CommandEnum
+    {
+        Select,
+        Insert,
+        Update,
+        Delete
+    }
+}
