@@ -306,7 +306,7 @@ namespace EM.DataAccess.SqlDataAccess
                 SqlCommand command = GetCommand(commandType, commandText, parameterValues);
                 IDataReader dataReader = null;
 
-                dataReader = command.ExecuteReader();
+                dataReader = command.ExecuteReader(CommandBehavior.CloseConnection);
 
                 return dataReader;
             }
@@ -317,10 +317,6 @@ namespace EM.DataAccess.SqlDataAccess
             catch (Exception genericEx)
             {
                 throw genericEx;
-            }
-            finally
-            {
-                CloseSqlConnection();
             }
         }
       
@@ -433,7 +429,7 @@ namespace EM.DataAccess.SqlDataAccess
                 SqlCommand command = GetCommand(commandType, commandText, parameterValues);
                 IDataReader dataReader = null;
 
-                dataReader = command.ExecuteReader();
+                dataReader = command.ExecuteReader(CommandBehavior.CloseConnection);
 
                 return dataReader;
             }
@@ -444,10 +440,6 @@ namespace EM.DataAccess.SqlDataAccess
             catch (Exception genericEx)
             {
                 throw genericEx;
-            }
-            finally
-            {
-                CloseSqlConnection();
             }
            
         }

@@ -399,7 +399,7 @@ namespace EM.DataAccess.OracleDataAccess
                 IDataReader reader = null;
                 reader = command.ExecuteReader();
                 if (dataTable == null) dataTable = new DataTable();
-                dataTable.Load(command.ExecuteReader());
+                dataTable.Load(reader);
                 return reader;
             }
             catch (OracleException oles)
@@ -432,7 +432,7 @@ namespace EM.DataAccess.OracleDataAccess
                 OpenoracleConnection();
                 OracleCommand command = GetCommand(commandType, commandText, parameterValues);
                 IDataReader reader = null;
-                reader = command.ExecuteReader();
+                reader = command.ExecuteReader(CommandBehavior.CloseConnection);
                 return reader;
             }
             catch (OracleException oles)
@@ -442,10 +442,6 @@ namespace EM.DataAccess.OracleDataAccess
             catch (Exception ex)
             {
                 throw ex;
-            }
-            finally
-            {
-                CloseoracleConnection();
             }
         }
         #endregion
@@ -598,7 +594,7 @@ namespace EM.DataAccess.OracleDataAccess
                 OpenoracleConnection();
                 OracleCommand command = GetCommand(commandType, commandText, parameterValues);
                 IDataReader reader = null;
-                reader = command.ExecuteReader();
+                reader = command.ExecuteReader(CommandBehavior.CloseConnection);
                 return reader;
             }
             catch (OracleException oles)
@@ -608,10 +604,6 @@ namespace EM.DataAccess.OracleDataAccess
             catch (Exception ex)
             {
                 throw ex;
-            }
-            finally
-            {
-                CloseoracleConnection();
             }
         }
         #endregion
@@ -776,7 +768,7 @@ namespace EM.DataAccess.OracleDataAccess
         {
             string[] parameterNames = null;
 
-            parameterNames = command.CommandText.Replace(",", " ").Replace(";", " ").Split(':');
+            parameterNames = command.CommandText.Replace(",", " ").Replace(")", " ").Replace(";", " ").Split(':');
 
             parameterNames = parameterNames.Where((w, i) => i != 0).ToArray();
 
