@@ -13,7 +13,7 @@ namespace System.Data.SqlServerCe
         public SqlCeConnection(string connectionString) : base(new SqliteConnection(Unpooled(connectionString))) { }
 
         // SQL Server Compact opens the file anew for each connection; pooled SQLite connections would hold a deleted file.
-        internal static string Unpooled(string connectionString) => new SqliteConnectionStringBuilder(connectionString) { Pooling = false }.ToString();
+        private static string Unpooled(string connectionString) => new SqliteConnectionStringBuilder(connectionString) { Pooling = false }.ToString();
 
         public new SqlCeCommand CreateCommand() => new SqlCeCommand { Connection = this };
         protected override DbCommand CreateDbCommand() => CreateCommand();
@@ -47,15 +47,13 @@ namespace System.Data.SqlServerCe
 
         private void Execute(string commandText)
         {
-            using (var connection = new SqliteConnection(SqlCeConnection.Unpooled(LocalConnectionString)))
+            using (var connection = new SqlCeConnection(LocalConnectionString))
             {
                 connection.Open();
                 if (commandText == null) return;
-                using (SqliteCommand command = connection.CreateCommand())
-                {
-                    command.CommandText = commandText;
-                    command.ExecuteNonQuery();
-                }
+                SqlCeCommand command = connection.CreateCommand();
+                command.CommandText = commandText;
+                command.ExecuteNonQuery();
             }
         }
     }
