@@ -38,6 +38,9 @@ namespace DataAccessTests
             Assert.Equal("Bob", _db.GetScalar<string>(CommandType.Text, "SELECT name FROM ora_emp WHERE id = :id",
                 new List<OracleParameter> { new OracleParameter("id", 2) }));
             Assert.Equal("Ann", _db.GetScalar<string>(CommandType.StoredProcedure, "ora_emp_name", 1));
+            Assert.Equal(1, _db.GetScalar<int>(CommandType.Text, "SELECT count(*) FROM ora_emp WHERE name <> 'a:b' AND id = :id\n", 2));
+            Assert.Equal(2L, _db.GetScalar<long>(CommandType.Text, "SELECT count(*) FROM ora_emp"));
+            Assert.Equal(0, _db.GetScalar<int>(CommandType.Text, "SELECT NULL"));
         }
 
         [Fact]

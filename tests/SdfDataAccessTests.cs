@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
 using System.Xml;
 using EM.DataAccess;
 using Xunit;
@@ -109,6 +111,17 @@ namespace DataAccessTests
             Assert.Equal(new[] { "Ann", "Bob" }, new[] { names.Rows[0][0], names.Rows[1][0] });
             Exception missing = Assert.Throws<Exception>(() => SdfDataAccess.ReadSDFData(_connectionString, Table("Nothing", ("Id", typeof(int)))));
             Assert.Contains("Table Nothing load failed", missing.Message);
+
+            // Reads of different files at the same time each keep their own connection.
+            string[] others = Enumerable.Range(0, 4).Select(i => "Data Source=" + Path.Combine(_folder, i + ".sdf")).ToArray();
+            for (int i = 0; i < others.Length; i++)
+                SdfDataAccess.CreateSDF(others[i], new List<string>(Scripts) { "INSERT INTO Employee VALUES (" + i + ", 'E', NULL)" });
+            Parallel.For(0, 2000, n =>
+            {
+                DataTable ids = Table("Employee", ("Id", typeof(int)));
+                SdfDataAccess.ReadSDFData(others[n % others.Length], ids);
+                Assert.Equal(n % others.Length, ids.Rows[0][0]);
+            });
         }
     }
 }

@@ -39,11 +39,14 @@ namespace DataAccessTests
             Assert.Equal("Bob", _db.GetScalar<string>(CommandType.Text, "SELECT name FROM sql_emp WHERE id = @id",
                 new List<SqlParameter> { new SqlParameter("@id", 2) }));
             Assert.Equal("Ann", _db.GetScalar(CommandType.StoredProcedure, "sql_emp_name", 1));
+            Assert.Equal(1, _db.GetScalar<int>(CommandType.Text, "SELECT count(*) FROM sql_emp WHERE name <> 'a@b' AND id = @id\n", 2));
         }
 
         [Fact]
-        public void GetScalarT_ConvertsBoolsAndDates()
+        public void GetScalarT_ConvertsValues()
         {
+            Assert.Equal(2L, _db.GetScalar<long>(CommandType.Text, "SELECT count(*) FROM sql_emp"));
+            Assert.Equal(0, _db.GetScalar<int>(CommandType.Text, "SELECT NULL"));
             Assert.True(_db.GetScalar<bool>(CommandType.Text, "SELECT 'on'"));
             Assert.True(_db.GetScalar<bool>(CommandType.Text, "SELECT 1"));
             Assert.False(_db.GetScalar<bool>(CommandType.Text, "SELECT 'no'"));
@@ -130,6 +133,11 @@ namespace DataAccessTests
             _db.BeginTransaction();
             _db.SetTransaction(CommandType.Text, "INSERT INTO sql_emp VALUES (@id, @name)", 3, "Cy");
             Assert.Equal(3, _db.GetScalarTransaction<int>(CommandType.Text, "SELECT count(*) FROM sql_emp"));
+            // Plain calls and a second BeginTransaction work inside the open transaction.
+            Assert.Equal(3, _db.GetScalar<int>(CommandType.Text, "SELECT count(*) FROM sql_emp"));
+            using (IDataReader reader = _db.GetReader(CommandType.Text, "SELECT name FROM sql_emp"))
+                Assert.True(reader.Read());
+            _db.BeginTransaction();
             _db.CommitTransaction();
             Assert.Equal(new[] { "Ann", "Bob", "Cy" }, Names());
 
@@ -150,6 +158,14 @@ namespace DataAccessTests
             }
             _db.RollbackTransaction();
             Assert.Equal(new[] { "Ann", "Bob", "Cy" }, Names());
+
+            // A commit gives its connection back: a pool of one serves a second instance.
+            for (int i = 0; i < 2; i++)
+            {
+                var db = new SqlDataAccess(Database.ConnectionString + ";Maximum Pool Size=1;Timeout=2");
+                db.BeginTransaction();
+                db.CommitTransaction();
+            }
         }
     }
 }

@@ -6,6 +6,7 @@ using System.Data;
 using System.Data.Common;
 using System.Data.SqlClient;
 using System.Configuration;
+using System.Text.RegularExpressions;
 using EM.DataAccess.Enums;
 
 namespace EM.DataAccess.SqlDataAccess
@@ -64,6 +65,7 @@ namespace EM.DataAccess.SqlDataAccess
         #endregion
         private void OpenSqlConnection()
         {
+            if (_transaction != null) return;
             if (_sqlConnection != null)
                 if (_sqlConnection.State != ConnectionState.Closed)
                 {
@@ -76,6 +78,7 @@ namespace EM.DataAccess.SqlDataAccess
         }
         private void CloseSqlConnection()
         {
+            if (_transaction != null) return;
             if (_sqlConnection != null)
                 if (_sqlConnection.State != ConnectionState.Closed)
                 {
@@ -306,7 +309,7 @@ namespace EM.DataAccess.SqlDataAccess
                 SqlCommand command = GetCommand(commandType, commandText, parameterValues);
                 IDataReader dataReader = null;
 
-                dataReader = command.ExecuteReader(CommandBehavior.CloseConnection);
+                dataReader = command.ExecuteReader(_transaction == null ? CommandBehavior.CloseConnection : CommandBehavior.Default);
 
                 return dataReader;
             }
@@ -429,7 +432,7 @@ namespace EM.DataAccess.SqlDataAccess
                 SqlCommand command = GetCommand(commandType, commandText, parameterValues);
                 IDataReader dataReader = null;
 
-                dataReader = command.ExecuteReader(CommandBehavior.CloseConnection);
+                dataReader = command.ExecuteReader(_transaction == null ? CommandBehavior.CloseConnection : CommandBehavior.Default);
 
                 return dataReader;
             }
@@ -825,11 +828,11 @@ namespace EM.DataAccess.SqlDataAccess
                     }
                     else if (typeof(T) == typeof(Int32))
                     {
-                        returnValue = Convert.ToInt32(obj);
+                        returnValue = obj is DBNull ? 0 : Convert.ToInt32(obj);
                     }
                     else if (typeof(T) == typeof(double))
                     {
-                        returnValue = Convert.ToDouble(obj);
+                        returnValue = obj is DBNull ? 0d : Convert.ToDouble(obj);
                     }
                     else if (typeof(T) == typeof(bool))
                     {
@@ -841,6 +844,10 @@ namespace EM.DataAccess.SqlDataAccess
                     else if (typeof(T) == typeof(DateTime))
                     {
                         returnValue = obj.ToString() == "" ? new DateTime(1900, 1, 1)  : Convert.ToDateTime(obj);
+                    }
+                    else if (!(obj is DBNull))
+                    {
+                        returnValue = Convert.ChangeType(obj, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T));
                     }
                 }
             }                                    
@@ -870,12 +877,11 @@ namespace EM.DataAccess.SqlDataAccess
         private string[] ParseParameters(SqlCommand command)
         {
             string[] parameterName = null;
-            parameterName = command.CommandText.Replace(",", " ").Replace(")", " ").Split('@');
+            parameterName = Regex.Replace(command.CommandText, "'[^']*'", " ").Replace(",", " ").Replace(")", " ").Split('@');
             parameterName = parameterName.Where(( w, i) => i != 0).ToArray();
             for (int i = 0; i < parameterName.Length; i++)
             {
-                int index = parameterName[i].IndexOf(' ');
-                parameterName[i] = parameterName[i].Substring(0, index == -1 ? parameterName[i].Length : index);
+                parameterName[i] = Regex.Match(parameterName[i], @"^\w*").Value;
             }
             parameterName = parameterName.Distinct().ToArray();
             return parameterName;
@@ -1159,7 +1165,8 @@ namespace EM.DataAccess.SqlDataAccess
 
         public void BeginTransaction()
         {
-            this.BeginSqlTransaction();
+            if (_transaction == null)
+                this.BeginSqlTransaction();
         }
         public void CommitTransaction()
         {
@@ -1169,6 +1176,7 @@ namespace EM.DataAccess.SqlDataAccess
                 {
                     _transaction.Commit();
                     _transaction = null;
+                    CloseSqlConnection();
                 }
             }
             catch (Exception ex)

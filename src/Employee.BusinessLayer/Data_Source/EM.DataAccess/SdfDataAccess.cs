@@ -13,6 +13,7 @@ namespace EM.DataAccess
         #region 私有方法
        
         #region 变量
+        [ThreadStatic]
         private static SqlCeConnection sqlCeConn;
         #endregion
 

@@ -5,6 +5,7 @@ using System.Data;
 using System.Data.OracleClient;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using EM.DataAccess.Enums;
 
 namespace EM.DataAccess.OracleDataAccess
@@ -706,11 +707,11 @@ namespace EM.DataAccess.OracleDataAccess
                     }
                     else if (typeof(T) == typeof(int))   // int
                     {
-                        reobj = Convert.ToInt32(obj);
+                        reobj = obj is DBNull ? 0 : Convert.ToInt32(obj);
                     }
                     else if (typeof(T) == typeof(double))  // double
                     {
-                        reobj = Convert.ToDouble(obj);
+                        reobj = obj is DBNull ? 0d : Convert.ToDouble(obj);
                     }
                     else if (typeof(T) == typeof(bool))  // bool
                     {
@@ -724,6 +725,10 @@ namespace EM.DataAccess.OracleDataAccess
                     else if (typeof(T) == typeof(DateTime))    // DateTime
                     {
                         reobj = obj.ToString() == "" ? new DateTime(1900, 1, 1) : Convert.ToDateTime(obj);
+                    }
+                    else if (!(obj is DBNull))
+                    {
+                        reobj = Convert.ChangeType(obj, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T));
                     }
                 }
             }
@@ -768,14 +773,13 @@ namespace EM.DataAccess.OracleDataAccess
         {
             string[] parameterNames = null;
 
-            parameterNames = command.CommandText.Replace(",", " ").Replace(")", " ").Replace(";", " ").Split(':');
+            parameterNames = Regex.Replace(command.CommandText, "'[^']*'", " ").Replace(",", " ").Replace(")", " ").Replace(";", " ").Split(':');
 
             parameterNames = parameterNames.Where((w, i) => i != 0).ToArray();
 
             for (int i = 0; i < parameterNames.Length; i++)
             {
-                int index = parameterNames[i].IndexOf(' ');
-                parameterNames[i] = parameterNames[i].Substring(0, index == -1 ? parameterNames[i].Length : index);
+                parameterNames[i] = Regex.Match(parameterNames[i], @"^\w*").Value;
             }
 
             parameterNames = parameterNames.Distinct().ToArray();
