@@ -84,7 +84,6 @@ namespace EM.DataAccess.SqlDataAccess
                 {
                     _sqlConnection.Close();
                     _sqlConnection = null;
-                    _transaction = null;
                 }
         }
 
@@ -877,7 +876,7 @@ namespace EM.DataAccess.SqlDataAccess
         private string[] ParseParameters(SqlCommand command)
         {
             string[] parameterName = null;
-            parameterName = Regex.Replace(command.CommandText, "'[^']*'", " ").Replace(",", " ").Replace(")", " ").Split('@');
+            parameterName = Regex.Replace(command.CommandText, "'[^']*'", " ").Split('@');
             parameterName = parameterName.Where(( w, i) => i != 0).ToArray();
             for (int i = 0; i < parameterName.Length; i++)
             {

@@ -773,7 +773,7 @@ namespace EM.DataAccess.OracleDataAccess
         {
             string[] parameterNames = null;
 
-            parameterNames = Regex.Replace(command.CommandText, "'[^']*'", " ").Replace(",", " ").Replace(")", " ").Replace(";", " ").Split(':');
+            parameterNames = Regex.Replace(command.CommandText, "'[^']*'", " ").Split(':');
 
             parameterNames = parameterNames.Where((w, i) => i != 0).ToArray();
 
