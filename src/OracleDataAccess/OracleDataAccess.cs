@@ -17,7 +17,7 @@ namespace EM.DataAccess.OracleDataAccess
     {
         #region 变量
         /// <summary>
-        /// Oracle数据库连接对象，使用前请先执行OpenoracleConnection()方法
+        /// Oracle数据库连接对象，使用前请先执行OpenOracleConnection()方法
         /// </summary>
         private OracleConnection _oracleConnection;
 
@@ -77,7 +77,7 @@ namespace EM.DataAccess.OracleDataAccess
         /// <summary>
         /// 打开Database连接
         /// </summary>
-        private void OpenoracleConnection()
+        private void OpenOracleConnection()
         {
             if (_oracleConnection != null && _oracleConnection.State != ConnectionState.Closed)
             {
@@ -93,7 +93,7 @@ namespace EM.DataAccess.OracleDataAccess
         /// <summary>
         /// 关闭Database连接
         /// </summary>
-        private void CloseoracleConnection()
+        private void CloseOracleConnection()
         {
             if (_oracleConnection != null && _oracleConnection.State != ConnectionState.Closed)
             {
@@ -226,13 +226,13 @@ namespace EM.DataAccess.OracleDataAccess
         /// <summary>
         /// 取得执行过程或语句
         /// </summary>
-        /// <param name="StoredProcName"></param>
+        /// <param name="storedProcName"></param>
         /// <returns></returns>
-        private OracleCommand GetCommand(string StoredProcName)
+        private OracleCommand GetCommand(string storedProcName)
         {
             OracleCommand command = OracleConnection.CreateCommand();
             command.CommandType = CommandType.StoredProcedure;
-            command.CommandText = StoredProcName;
+            command.CommandText = storedProcName;
             command.CommandTimeout = _timeOut;
             SetCommandParameter(ref command);
             return command;
@@ -298,7 +298,7 @@ namespace EM.DataAccess.OracleDataAccess
         {
             try
             {
-                OpenoracleConnection();
+                OpenOracleConnection();
                 OracleCommand command = GetCommand(commandType, commandText, parameterValues);
                 return command.ExecuteScalar();
             }
@@ -312,7 +312,7 @@ namespace EM.DataAccess.OracleDataAccess
             }
             finally
             {
-                CloseoracleConnection();
+                CloseOracleConnection();
             }
         }
         #endregion
@@ -329,13 +329,13 @@ namespace EM.DataAccess.OracleDataAccess
         {
             try
             {
-                OpenoracleConnection();
+                OpenOracleConnection();
                 OracleCommand command = GetCommand(commandType, commandText, parameterValues);
                 return command.ExecuteNonQuery();
             }
-            catch (OracleException ors)
+            catch (OracleException ex)
             {
-                throw ors;
+                throw ex;
             }
             catch (Exception ex)
             {
@@ -343,7 +343,7 @@ namespace EM.DataAccess.OracleDataAccess
             }
             finally
             {
-                CloseoracleConnection();
+                CloseOracleConnection();
             }
         }
         #endregion
@@ -360,16 +360,16 @@ namespace EM.DataAccess.OracleDataAccess
         {
             try
             {
-                OpenoracleConnection();
+                OpenOracleConnection();
                 OracleCommand command = GetCommand(commandType, commandText, parameterValues);
                 OracleDataAdapter da = new OracleDataAdapter(command);
                 DataSet ds = new DataSet();
                 da.Fill(ds);
                 return ds;
             }
-            catch (OracleException oles)
+            catch (OracleException ex)
             {
-                throw oles;
+                throw ex;
             }
             catch (Exception ex)
             {
@@ -377,7 +377,7 @@ namespace EM.DataAccess.OracleDataAccess
             }
             finally
             {
-                CloseoracleConnection();
+                CloseOracleConnection();
             }
         }
         #endregion
@@ -395,7 +395,7 @@ namespace EM.DataAccess.OracleDataAccess
         {
             try
             {
-                OpenoracleConnection();
+                OpenOracleConnection();
                 OracleCommand command = GetCommand(commandType, commandText, parameterValues);
                 IDataReader reader = null;
                 reader = command.ExecuteReader();
@@ -403,9 +403,9 @@ namespace EM.DataAccess.OracleDataAccess
                 dataTable.Load(reader);
                 return reader;
             }
-            catch (OracleException oles)
+            catch (OracleException ex)
             {
-                throw oles;
+                throw ex;
             }
             catch (Exception ex)
             {
@@ -413,7 +413,7 @@ namespace EM.DataAccess.OracleDataAccess
             }
             finally
             {
-                CloseoracleConnection();
+                CloseOracleConnection();
             }
         }
         #endregion
@@ -430,15 +430,15 @@ namespace EM.DataAccess.OracleDataAccess
         {
             try
             {
-                OpenoracleConnection();
+                OpenOracleConnection();
                 OracleCommand command = GetCommand(commandType, commandText, parameterValues);
                 IDataReader reader = null;
                 reader = command.ExecuteReader(CommandBehavior.CloseConnection);
                 return reader;
             }
-            catch (OracleException oles)
+            catch (OracleException ex)
             {
-                throw oles;
+                throw ex;
             }
             catch (Exception ex)
             {
@@ -459,7 +459,7 @@ namespace EM.DataAccess.OracleDataAccess
         {
             try
             {
-                OpenoracleConnection();
+                OpenOracleConnection();
                 OracleCommand command = GetCommand(commandType, commandText, parameterValues);
                 return command.ExecuteScalar();
             }
@@ -473,7 +473,7 @@ namespace EM.DataAccess.OracleDataAccess
             }
             finally
             {
-                CloseoracleConnection();
+                CloseOracleConnection();
             }
         }
         #endregion
@@ -490,13 +490,13 @@ namespace EM.DataAccess.OracleDataAccess
         {
             try
             {
-                OpenoracleConnection();
+                OpenOracleConnection();
                 OracleCommand command = GetCommand(commandType, commandText, parameterValues);
                 return command.ExecuteNonQuery();
             }
-            catch (OracleException ors)
+            catch (OracleException ex)
             {
-                throw ors;
+                throw ex;
             }
             catch (Exception ex)
             {
@@ -504,7 +504,7 @@ namespace EM.DataAccess.OracleDataAccess
             }
             finally
             {
-                CloseoracleConnection();
+                CloseOracleConnection();
             }
         }
         #endregion
@@ -521,16 +521,16 @@ namespace EM.DataAccess.OracleDataAccess
         {
             try
             {
-                OpenoracleConnection();
+                OpenOracleConnection();
                 OracleCommand command = GetCommand(commandType, commandText, parameterValues);
                 OracleDataAdapter da = new OracleDataAdapter(command);
                 DataSet ds = new DataSet();
                 da.Fill(ds);
                 return ds;
             }
-            catch (OracleException oles)
+            catch (OracleException ex)
             {
-                throw oles;
+                throw ex;
             }
             catch (Exception ex)
             {
@@ -538,7 +538,7 @@ namespace EM.DataAccess.OracleDataAccess
             }
             finally
             {
-                CloseoracleConnection();
+                CloseOracleConnection();
             }
         }
         #endregion
@@ -556,7 +556,7 @@ namespace EM.DataAccess.OracleDataAccess
         {
             try
             {
-                OpenoracleConnection();
+                OpenOracleConnection();
                 OracleCommand command = GetCommand(commandType, commandText, parameterValues);
                 IDataReader reader = null;
                 reader = command.ExecuteReader();
@@ -565,9 +565,9 @@ namespace EM.DataAccess.OracleDataAccess
 
                 return reader;
             }
-            catch (OracleException oles)
+            catch (OracleException ex)
             {
-                throw oles;
+                throw ex;
             }
             catch (Exception ex)
             {
@@ -575,7 +575,7 @@ namespace EM.DataAccess.OracleDataAccess
             }
             finally
             {
-                CloseoracleConnection();
+                CloseOracleConnection();
             }
         }
         #endregion
@@ -592,15 +592,15 @@ namespace EM.DataAccess.OracleDataAccess
         {
             try
             {
-                OpenoracleConnection();
+                OpenOracleConnection();
                 OracleCommand command = GetCommand(commandType, commandText, parameterValues);
                 IDataReader reader = null;
                 reader = command.ExecuteReader(CommandBehavior.CloseConnection);
                 return reader;
             }
-            catch (OracleException oles)
+            catch (OracleException ex)
             {
-                throw oles;
+                throw ex;
             }
             catch (Exception ex)
             {
@@ -617,11 +617,11 @@ namespace EM.DataAccess.OracleDataAccess
         /// <param name="dt">要更新的DataTable</param>
         /// <param name="storedProcName">存储过程名称</param>
         /// <returns></returns>
-        private int ExecuteDataUdapter(CommandEnum commandEnum, DataTable dt, string storedProcName)
+        private int ExecuteDataAdapter(CommandEnum commandEnum, DataTable dt, string storedProcName)
         {
             try
             {
-                OpenoracleConnection();
+                OpenOracleConnection();
 
                 OracleCommand command = GetCommand(storedProcName);
                 OracleDataAdapter da = new OracleDataAdapter();
@@ -656,11 +656,11 @@ namespace EM.DataAccess.OracleDataAccess
         /// </summary>
         /// <param name="ds"></param>
         /// <returns></returns>
-        private int ExecuteDataUdapter(DataSet ds)
+        private int ExecuteDataAdapter(DataSet ds)
         {
             try
             {
-                OpenoracleConnection();
+                OpenOracleConnection();
                 OracleCommand comm = GetSelectCommand(ds);
                 OracleDataAdapter da = new OracleDataAdapter();
                 da.SelectCommand = comm;
@@ -683,7 +683,7 @@ namespace EM.DataAccess.OracleDataAccess
             }
             finally
             {
-                CloseoracleConnection();
+                CloseOracleConnection();
             }
         }
         #endregion
@@ -696,39 +696,39 @@ namespace EM.DataAccess.OracleDataAccess
         /// <returns></returns>
         private T GetObject<T>(object obj)
         {
-            object reobj = default(T);
+            object returnValue = default(T);
             try
             {
                 if (obj != null)
                 {
                     if (typeof(T) == typeof(string))   // string
                     {
-                        reobj = obj.ToString();
+                        returnValue = obj.ToString();
                     }
                     else if (typeof(T) == typeof(int))   // int
                     {
-                        reobj = obj is DBNull ? 0 : Convert.ToInt32(obj);
+                        returnValue = obj is DBNull ? 0 : Convert.ToInt32(obj);
                     }
                     else if (typeof(T) == typeof(double))  // double
                     {
-                        reobj = obj is DBNull ? 0d : Convert.ToDouble(obj);
+                        returnValue = obj is DBNull ? 0d : Convert.ToDouble(obj);
                     }
                     else if (typeof(T) == typeof(bool))  // bool
                     {
                         if (obj.ToString().ToLower() == "on"
                             || obj.ToString().ToLower() == "true"
                             || obj.ToString().ToLower() == "1")
-                            reobj = true;
+                            returnValue = true;
                         else
-                            reobj = false;
+                            returnValue = false;
                     }
                     else if (typeof(T) == typeof(DateTime))    // DateTime
                     {
-                        reobj = obj.ToString() == "" ? new DateTime(1900, 1, 1) : Convert.ToDateTime(obj);
+                        returnValue = obj.ToString() == "" ? new DateTime(1900, 1, 1) : Convert.ToDateTime(obj);
                     }
                     else if (!(obj is DBNull))
                     {
-                        reobj = Convert.ChangeType(obj, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T));
+                        returnValue = Convert.ChangeType(obj, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T));
                     }
                 }
             }
@@ -736,7 +736,7 @@ namespace EM.DataAccess.OracleDataAccess
             {
                 throw ex;
             }
-            return (T)reobj;
+            return (T)returnValue;
         }
         #endregion
 
@@ -748,19 +748,19 @@ namespace EM.DataAccess.OracleDataAccess
         /// <returns></returns>
         private string ParseParameters(object[] parameters)
         {
-            string tempmarry = string.Empty;
+            string parsedParameter = string.Empty;
             for (int i = 0; i < parameters.Length; i++)
             {
                 if (parameters[i].GetType() == typeof(string))
                 {
-                    tempmarry = tempmarry + (i == 0 ? string.Empty : ",") + "N'" + parameters[i].ToString() + "'";
+                    parsedParameter = parsedParameter + (i == 0 ? string.Empty : ",") + "N'" + parameters[i].ToString() + "'";
                 }
                 else
                 {
-                    tempmarry = tempmarry + (i == 0 ? string.Empty : ",") + "'" + parameters[i].ToString() + "'";
+                    parsedParameter = parsedParameter + (i == 0 ? string.Empty : ",") + "'" + parameters[i].ToString() + "'";
                 }
             }
-            return tempmarry;
+            return parsedParameter;
         }
         #endregion
 
@@ -968,7 +968,7 @@ namespace EM.DataAccess.OracleDataAccess
         /// <returns>更新的笔数</returns>
         public int Set(CommandEnum commandEnum, DataTable dt, string storedProcName)
         {
-            return ExecuteDataUdapter(commandEnum, dt, storedProcName);
+            return ExecuteDataAdapter(commandEnum, dt, storedProcName);
         }
         #endregion
 
@@ -980,7 +980,7 @@ namespace EM.DataAccess.OracleDataAccess
         /// <returns></returns>
         public int Set(DataSet ds)
         {
-            return ExecuteDataUdapter(ds);
+            return ExecuteDataAdapter(ds);
         }
         #endregion
         #endregion

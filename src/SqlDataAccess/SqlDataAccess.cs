@@ -96,10 +96,10 @@ namespace EM.DataAccess.SqlDataAccess
         private void SetCommandParameterT(ref SqlCommand command, params object[] parameterValues)
         {
            if ((parameterValues == null) || (parameterValues.Length <= 0)) return;
-           string[] parametersName = ParseParameters(command);
+           string[] parameterNames = ParseParameters(command);
 
            for (int index = 0; index < parameterValues.Length; index++)
-               command.Parameters.AddWithValue(parametersName[index],parameterValues[index]);
+               command.Parameters.AddWithValue(parameterNames[index],parameterValues[index]);
 
         }
         private void SetCommandParameter(ref SqlCommand command, params object[] parameterValues)
@@ -155,11 +155,11 @@ namespace EM.DataAccess.SqlDataAccess
             return command;
         }
 
-        private SqlCommand GetCommand(string StoredProcName)
+        private SqlCommand GetCommand(string storedProcName)
         {
             SqlCommand command = SqlConnection.CreateCommand();
             command.CommandType = CommandType.StoredProcedure;
-            command.CommandText = StoredProcName;
+            command.CommandText = storedProcName;
             command.CommandTimeout = _timeOut;
             if (null != _transaction)
                 command.Transaction = _transaction;
@@ -171,8 +171,8 @@ namespace EM.DataAccess.SqlDataAccess
         {
             try
             {
-                StringBuilder insertCommand = new StringBuilder(4000);
-                insertCommand.Append("SELECT ");
+                StringBuilder commText = new StringBuilder(4000);
+                commText.Append("SELECT ");
                 string tableName = ds.Tables[0].TableName;
                 int count = ds.Tables[tableName].Columns.Count;
                 DataColumnCollection columns = ds.Tables[tableName].Columns;
@@ -182,15 +182,15 @@ namespace EM.DataAccess.SqlDataAccess
                 {
                     if (first)
                     {
-                        insertCommand.Append(", ");
+                        commText.Append(", ");
                     }
                     first = true;
-                    insertCommand.Append(columns[i].ColumnName);
+                    commText.Append(columns[i].ColumnName);
                 }
-                insertCommand.Append(" FROM ").Append(tableName);
+                commText.Append(" FROM ").Append(tableName);
                 SqlCommand command = new SqlCommand();
                 command.CommandType = CommandType.Text;
-                command.CommandText = insertCommand.ToString();
+                command.CommandText = commText.ToString();
                 command.CommandTimeout = _timeOut;
                 if (null != _transaction)
                     command.Transaction = _transaction;
@@ -446,7 +446,7 @@ namespace EM.DataAccess.SqlDataAccess
            
         }
 
-        private int ExecuteDataUdapter(CommandEnum commandEnum, DataTable dt, string storedProcName)
+        private int ExecuteDataAdapter(CommandEnum commandEnum, DataTable dt, string storedProcName)
         {
             try
             {
@@ -479,7 +479,7 @@ namespace EM.DataAccess.SqlDataAccess
                 CloseSqlConnection();
             }
         }
-         private int ExecuteDataUdapter(DataSet ds)
+         private int ExecuteDataAdapter(DataSet ds)
         {
             try
             {
@@ -749,7 +749,7 @@ namespace EM.DataAccess.SqlDataAccess
             }
         }
 
-        private int ExecuteDataUdapterTransaction(CommandEnum commandEnum, DataTable dt, string storedProcName)
+        private int ExecuteDataAdapterTransaction(CommandEnum commandEnum, DataTable dt, string storedProcName)
         {
             try
             {
@@ -783,7 +783,7 @@ namespace EM.DataAccess.SqlDataAccess
                 throw genericEx;
             }
         }
-        private int ExecuteDataUdapterTransaction(DataSet ds)
+        private int ExecuteDataAdapterTransaction(DataSet ds)
         {
             try
             {
@@ -875,15 +875,15 @@ namespace EM.DataAccess.SqlDataAccess
         }
         private string[] ParseParameters(SqlCommand command)
         {
-            string[] parameterName = null;
-            parameterName = Regex.Replace(command.CommandText, "'[^']*'", " ").Split('@');
-            parameterName = parameterName.Where(( w, i) => i != 0).ToArray();
-            for (int i = 0; i < parameterName.Length; i++)
+            string[] parameterNames = null;
+            parameterNames = Regex.Replace(command.CommandText, "'[^']*'", " ").Split('@');
+            parameterNames = parameterNames.Where(( w, i) => i != 0).ToArray();
+            for (int i = 0; i < parameterNames.Length; i++)
             {
-                parameterName[i] = Regex.Match(parameterName[i], @"^\w*").Value;
+                parameterNames[i] = Regex.Match(parameterNames[i], @"^\w*").Value;
             }
-            parameterName = parameterName.Distinct().ToArray();
-            return parameterName;
+            parameterNames = parameterNames.Distinct().ToArray();
+            return parameterNames;
         }
 
         #region Transactions
@@ -1020,11 +1020,11 @@ namespace EM.DataAccess.SqlDataAccess
         /// <returns>int</returns>
         public int Set(CommandEnum commandEnum, DataTable dt, string storedProcName)
         {
-            return this.ExecuteDataUdapter(commandEnum, dt, storedProcName);
+            return this.ExecuteDataAdapter(commandEnum, dt, storedProcName);
         }
         public int Set(DataSet ds)
         {
-            return this.ExecuteDataUdapter(ds);
+            return this.ExecuteDataAdapter(ds);
         }
 
         /// <summary>
@@ -1149,7 +1149,7 @@ namespace EM.DataAccess.SqlDataAccess
         /// <returns>int</returns>
         public int SetTransaction(CommandEnum commandEnum, DataTable dt, string storedProcName)
         {
-            return this.ExecuteDataUdapterTransaction(commandEnum, dt, storedProcName);
+            return this.ExecuteDataAdapterTransaction(commandEnum, dt, storedProcName);
         }
         /// <summary>
         /// Update the DB, Insert, Delete, Update using DataTable, and binding
@@ -1159,7 +1159,7 @@ namespace EM.DataAccess.SqlDataAccess
         /// <returns>int</returns>
         public int SetTransaction(DataSet ds)
         {
-            return this.ExecuteDataUdapterTransaction(ds);
+            return this.ExecuteDataAdapterTransaction(ds);
         }
 
         public void BeginTransaction()
