@@ -163,8 +163,6 @@ namespace EM.DataAccess
                     BuildCeSelectCommand(tables[i], ref comm);
                     try
                     {
-                        IDataReader dataReader = null;
-                        dataReader = comm.ExecuteReader();
                         tables[i].Load(comm.ExecuteReader());
                     }
                     catch (Exception ex)

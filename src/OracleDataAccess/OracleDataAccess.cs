@@ -397,8 +397,7 @@ namespace EM.DataAccess.OracleDataAccess
             {
                 OpenOracleConnection();
                 OracleCommand command = GetCommand(commandType, commandText, parameterValues);
-                IDataReader reader = null;
-                reader = command.ExecuteReader();
+                IDataReader reader = command.ExecuteReader();
                 if (dataTable == null) dataTable = new DataTable();
                 dataTable.Load(reader);
                 return reader;
@@ -432,8 +431,7 @@ namespace EM.DataAccess.OracleDataAccess
             {
                 OpenOracleConnection();
                 OracleCommand command = GetCommand(commandType, commandText, parameterValues);
-                IDataReader reader = null;
-                reader = command.ExecuteReader(CommandBehavior.CloseConnection);
+                IDataReader reader = command.ExecuteReader(CommandBehavior.CloseConnection);
                 return reader;
             }
             catch (OracleException ex)
@@ -558,8 +556,7 @@ namespace EM.DataAccess.OracleDataAccess
             {
                 OpenOracleConnection();
                 OracleCommand command = GetCommand(commandType, commandText, parameterValues);
-                IDataReader reader = null;
-                reader = command.ExecuteReader();
+                IDataReader reader = command.ExecuteReader();
                 if (dataTable == null) dataTable = new DataTable();
                 dataTable.Load(reader);
 
@@ -594,8 +591,7 @@ namespace EM.DataAccess.OracleDataAccess
             {
                 OpenOracleConnection();
                 OracleCommand command = GetCommand(commandType, commandText, parameterValues);
-                IDataReader reader = null;
-                reader = command.ExecuteReader(CommandBehavior.CloseConnection);
+                IDataReader reader = command.ExecuteReader(CommandBehavior.CloseConnection);
                 return reader;
             }
             catch (OracleException ex)
@@ -669,8 +665,7 @@ namespace EM.DataAccess.OracleDataAccess
                 da.UpdateCommand = cb.GetUpdateCommand(true);
                 da.InsertCommand = cb.GetInsertCommand(true);
                 da.DeleteCommand = cb.GetDeleteCommand(true);
-                int count = da.Update(ds, ds.Tables[0].TableName);
-                return count;
+                return da.Update(ds, ds.Tables[0].TableName);
 
             }
             catch (OracleException ex)
@@ -771,9 +766,7 @@ namespace EM.DataAccess.OracleDataAccess
         /// <returns></returns>
         private string[] ParseParameters(OracleCommand command)
         {
-            string[] parameterNames = null;
-
-            parameterNames = Regex.Replace(command.CommandText, "'[^']*'", " ").Split(':');
+            string[] parameterNames = Regex.Replace(command.CommandText, "'[^']*'", " ").Split(':');
 
             parameterNames = parameterNames.Where((w, i) => i != 0).ToArray();
 

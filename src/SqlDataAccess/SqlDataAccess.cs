@@ -276,9 +276,7 @@ namespace EM.DataAccess.SqlDataAccess
             {
                 OpenSqlConnection();
                 SqlCommand command = GetCommand(commandType, commandText, parameterValues);
-                IDataReader dataReader = null;
-
-                dataReader = command.ExecuteReader();
+                IDataReader dataReader = command.ExecuteReader();
 
                 if (dataTable == null)
                     dataTable = new DataTable();
@@ -306,9 +304,7 @@ namespace EM.DataAccess.SqlDataAccess
             {
                 OpenSqlConnection();
                 SqlCommand command = GetCommand(commandType, commandText, parameterValues);
-                IDataReader dataReader = null;
-
-                dataReader = command.ExecuteReader(_transaction == null ? CommandBehavior.CloseConnection : CommandBehavior.Default);
+                IDataReader dataReader = command.ExecuteReader(_transaction == null ? CommandBehavior.CloseConnection : CommandBehavior.Default);
 
                 return dataReader;
             }
@@ -399,9 +395,7 @@ namespace EM.DataAccess.SqlDataAccess
             {
                 OpenSqlConnection();
                 SqlCommand command = GetCommand(commandType, commandText, parameterValues);
-                IDataReader dataReader = null;
-
-                dataReader = command.ExecuteReader();
+                IDataReader dataReader = command.ExecuteReader();
 
                 if (dataTable == null)
                     dataTable = new DataTable();
@@ -429,9 +423,7 @@ namespace EM.DataAccess.SqlDataAccess
             {
                 OpenSqlConnection();
                 SqlCommand command = GetCommand(commandType, commandText, parameterValues);
-                IDataReader dataReader = null;
-
-                dataReader = command.ExecuteReader(_transaction == null ? CommandBehavior.CloseConnection : CommandBehavior.Default);
+                IDataReader dataReader = command.ExecuteReader(_transaction == null ? CommandBehavior.CloseConnection : CommandBehavior.Default);
 
                 return dataReader;
             }
@@ -494,8 +486,7 @@ namespace EM.DataAccess.SqlDataAccess
                 dataAdapter.UpdateCommand = commandBuilder.GetUpdateCommand(true); 
                 dataAdapter.InsertCommand = commandBuilder.GetInsertCommand(true); 
                 dataAdapter.DeleteCommand = commandBuilder.GetDeleteCommand(true); 
-                int i = dataAdapter.Update(ds, ds.Tables[0].TableName);
-                return i;            
+                return dataAdapter.Update(ds, ds.Tables[0].TableName);
             }
             catch (SqlException sqlEx)
             {
@@ -561,9 +552,7 @@ namespace EM.DataAccess.SqlDataAccess
                     BeginSqlTransaction();
 
                 SqlCommand command = GetCommand(commandType, commandText, parameterValues);
-                IDataReader dataReader = null;
-
-                dataReader = command.ExecuteReader();
+                IDataReader dataReader = command.ExecuteReader();
 
                 if (dataTable == null)
                     dataTable = new DataTable();
@@ -589,9 +578,7 @@ namespace EM.DataAccess.SqlDataAccess
                     BeginSqlTransaction();
 
                 SqlCommand command = GetCommand(commandType, commandText, parameterValues);
-                IDataReader dataReader = null;
-
-                dataReader = command.ExecuteReader();
+                IDataReader dataReader = command.ExecuteReader();
 
                 return dataReader;
             }
@@ -680,9 +667,7 @@ namespace EM.DataAccess.SqlDataAccess
                     BeginSqlTransaction();
 
                 SqlCommand command = GetCommand(commandType, commandText, parameterValues);
-                IDataReader dataReader = null;
-
-                dataReader = command.ExecuteReader();
+                IDataReader dataReader = command.ExecuteReader();
 
                 if (dataTable == null)
                     dataTable = new DataTable();
@@ -708,9 +693,7 @@ namespace EM.DataAccess.SqlDataAccess
                     BeginSqlTransaction();
 
                 SqlCommand command = GetCommand(commandType, commandText, parameterValues);
-                IDataReader dataReader = null;
-
-                dataReader = command.ExecuteReader();
+                IDataReader dataReader = command.ExecuteReader();
 
                 return dataReader;
             }
@@ -800,9 +783,7 @@ namespace EM.DataAccess.SqlDataAccess
                 dataAdapter.UpdateCommand = commandBuilder.GetUpdateCommand(true);
                 dataAdapter.InsertCommand = commandBuilder.GetInsertCommand(true);
                 dataAdapter.DeleteCommand = commandBuilder.GetDeleteCommand(true);
-                int i = dataAdapter.Update(ds,ds.Tables[0].TableName);
-                 
-                return i;
+                return dataAdapter.Update(ds,ds.Tables[0].TableName);
             }
             catch (SqlException sqlEx)
             {
@@ -875,8 +856,7 @@ namespace EM.DataAccess.SqlDataAccess
         }
         private string[] ParseParameters(SqlCommand command)
         {
-            string[] parameterNames = null;
-            parameterNames = Regex.Replace(command.CommandText, "'[^']*'", " ").Split('@');
+            string[] parameterNames = Regex.Replace(command.CommandText, "'[^']*'", " ").Split('@');
             parameterNames = parameterNames.Where(( w, i) => i != 0).ToArray();
             for (int i = 0; i < parameterNames.Length; i++)
             {
